@@ -571,8 +571,9 @@ namespace IVSSLibrary
         /// </summary>
         public string GetCurrentProject()
         {
+            string CurrentProject = VSS_Database.CurrentProject;
             DatabaseGetCurrentProjectCount++;
-            return VSS_Database.CurrentProject;
+            return CurrentProject;
         }
         
         public string GetDatabaseName(ref string DataBaseName)
@@ -887,14 +888,16 @@ namespace IVSSLibrary
         
         public string GetSrcSafeINIPath()
         {
+            string SrcSafeIni = VSS_Database.SrcSafeIni;
             DatabaseGetSrcSafeINICount++;
-            return VSS_Database.SrcSafeIni;
+            return SrcSafeIni;
         }
 
         public int GetUserCount()
         {
+            int UserCount = VSS_Database.Users.Count;
             DatabaseUsersCount++;
-            return VSS_Database.Users.Count;
+            return UserCount;
         }
 
         /// <summary>
@@ -934,8 +937,8 @@ namespace IVSSLibrary
         {
             try
             {
-                DatabaseUserNameCount++;
                 UserName = VSS_Database.Username;
+                DatabaseUserNameCount++;
             }
             catch (Exception e)
             {
@@ -1348,8 +1351,8 @@ namespace IVSSLibrary
         {	
             try
             {
-                DatabaseSetCurrentProjectCount++;
                 VSS_Database.CurrentProject = ProjectPath;
+                DatabaseSetCurrentProjectCount++;
             }
             catch (Exception e)
             {
