@@ -28,7 +28,7 @@ static class Program
 
         VSSLibrary vss = new VSSLibrary();
         Check(vss.OpenDB("Admin", "", ini));
-        vss.CreateProjectRecursive("$/Example/Src", "Example project");
+        Check(vss.CreateProjectRecursive("$/Example/Src", "Example project"));
         Check(vss.AddItem("$/Example/Src", args[1], "First version", 0));
 
         string item = "$/Example/Src/" + Path.GetFileName(args[1]);

@@ -348,17 +348,17 @@ namespace IVSSLibrary
         /// <summary>
         /// Walks the path one segment at a time and creates each segment that does not exist yet.
         /// For "$/A/B" the segments are "$", "A" and "B". The tested paths are "$/", "$/A/" and
-        /// "$/A/B/", and the parents used for creation are "/", "$/" and "$/A/". CreateProject
-        /// errors are discarded, so a failure shows up only as a later missing project.
+        /// "$/A/B/", and the parents used for creation are "/", "$/" and "$/A/". The first
+        /// CreateProject error is returned and stops the walk.
         /// </summary>
-        public void CreateProjectRecursive(string ProjectPath, string Comment)
+        public string CreateProjectRecursive(string ProjectPath, string Comment)
         {
             string[] Paths = ProjectPath.Split('/');
             string TestPath = string.Empty;
             string ProjectName = string.Empty;
 
             if (Paths.Length == 0)
-                return;
+                return "";
             
             for (int i=0; i < Paths.Length; i++)
             {
@@ -367,10 +367,16 @@ namespace IVSSLibrary
                 // gives "$/".
                 string TargetProject = VSSLibrary.GetProjectPath(TestPath) + "/";
 
-                if (!ItemExists(TestPath)) CreateProject(TargetProject, Paths[i], Comment);
+                if (!ItemExists(TestPath))
+                {
+                    string Error = CreateProject(TargetProject, Paths[i], Comment);
+                    if (Error.Length > 0) return Error;
+                }
 
                 Trace.WriteLine(TestPath);
             }
+
+            return "";
         }
         
         /// <summary>
@@ -1538,16 +1544,15 @@ namespace IVSSLibrary
                     string strFind = @"^Label\s=\s\""(.*)\""";
                     Match oM = Regex.Match(strWhole, strFind);
                     
-                    if (!oM.Success) break;
+                    if (!oM.Success) continue;
                     
                     strLabel = oM.Groups[1].Value;
                                     
                     RegexOptions options = RegexOptions.None;
                                     
-                    // Only "$" is escaped, so the path is matched as a prefix inside square
-                    // brackets. Other regex characters in ItemPath keep their regex meaning. For
+                    // The escaped path is matched as a prefix inside square brackets. For
                     // example, "$/A" also matches "[$/AB/x]".
-                    string pattern = @"\[("+ItemPath.Replace("$","\\$")+@".*)\]";
+                    string pattern = @"\[("+Regex.Escape(ItemPath)+@".*)\]";
                     Regex Regexes = new Regex(pattern, options);
                     MatchCollection Matches = Regexes.Matches(strWhole);
                     for (int i = 0; i != Matches.Count ; i++)

@@ -239,7 +239,12 @@ namespace IVSSLibrary.Tests
         {
             string labels = Path.Combine(dir, "data", "labels");
             Directory.CreateDirectory(labels);
-            File.WriteAllText(Path.Combine(labels, "l1"), "Label = \"Rel1\"\n[$/A/a.txt]\n[$/B/b.txt]\n[$/A/c.txt]\n");
+            File.WriteAllText(Path.Combine(labels, "l1"), "");
+            File.WriteAllText(Path.Combine(labels, "l2"), "");
+            // The file listed first has no Label line; the one after it must still be read.
+            string[] files = Directory.GetFiles(labels);
+            File.WriteAllText(files[0], "[$/A/x.txt]\n");
+            File.WriteAllText(files[1], "Label = \"Rel1\"\n[$/A/a.txt]\n[$/B/b.txt]\n[$/A/c.txt]\n");
             ArrayList found = new ArrayList { "$/A/c.txt" };
             Assert.Equal("", vss.FindLabel(ref found, "$/A", "Rel1"));
             Assert.Equal(new object[] { "$/A/c.txt", "$/A/a.txt" }, found.ToArray());
