@@ -1049,7 +1049,7 @@ namespace IVSSLibrary
         }
 
         /// <summary>
-        /// Lists only children of type 0, with the name and a "True"/"False" deleted flag. If the
+        /// Lists only project children, with the name and a "True"/"False" deleted flag. If the
         /// parent itself is deleted, every child is reported as deleted. On failure Children stays
         /// a 0-by-0 array.
         /// </summary>
@@ -1068,18 +1068,18 @@ namespace IVSSLibrary
                 DatabaseGetItemCount++;
                 foreach (VSSItem Item in ItemsCollection)
                 {
-                    if (Item.Type == 0)
+                    if (Item.Type == (int)VSSITEM_TYPE.VSSITEM_PROJECT)
                         nChildren++;
                     GetItemTypeCount++;
                 }
                 DatabaseGetItemCountsCount++;
                 // The same collection is enumerated again. This relies on it yielding the same
-                // type-0 items in the same order as the counting pass.
+                // project items in the same order as the counting pass.
                 Children = new string[nChildren, 2];
                 nChildren = 0;
                 foreach (VSSItem Item in ItemsCollection)
                 {
-                    if (Item.Type == 0)
+                    if (Item.Type == (int)VSSITEM_TYPE.VSSITEM_PROJECT)
                     {
                         Children[nChildren, 0] = Item.Name;
                         GetItemNameCount++;
