@@ -292,13 +292,13 @@ namespace IVSSLibrary
         /// The label string selects the version through get_Version, and the checkout is passed 0
         /// for flags.
         /// </summary>
-        public string CheckOutVersionByLabel(string Comment, string ItemPath, string VersionLabelCount, string LocalPath, int Flags)
+        public string CheckOutVersionByLabel(string Comment, string ItemPath, string VersionLabel, string LocalPath, int Flags)
         {
             try
             {
                 VSSItem Item = VSS_Database.get_VSSItem(ItemPath, false);
                 DatabaseGetItemCount++;
-                VSSItem SSItem = Item.get_Version(VersionLabelCount);
+                VSSItem SSItem = Item.get_Version(VersionLabel);
                 GetItemVersionCount++;
                 SSItem.Checkout(Comment, LocalPath, 0);
                 CheckOutItemCount++;
@@ -664,7 +664,7 @@ namespace IVSSLibrary
         /// </summary>
         public string GetFileDate(VSSItem VSS_File, ref string FileDate)
         {
-            bool CheckedOut;
+            bool FirstVersionTaken;
             
             try
             {
@@ -680,15 +680,14 @@ namespace IVSSLibrary
                 }
                 else
                 {
-                    CheckedOut = false;
+                    FirstVersionTaken = false;
                     foreach (VSSVersion VSSVersion in VSS_File.get_Versions(0))
                     {
-                        // CheckedOut is reused here as a "first version already taken" flag, so
-                        // later versions do not overwrite the date.
-                        if (!CheckedOut)
+                        // Later versions do not overwrite the first version's date.
+                        if (!FirstVersionTaken)
                             FileDate = VSSVersion.Date.ToString();
                         CheckOutDateCount++;
-                        CheckedOut = true;
+                        FirstVersionTaken = true;
                     }
                     GetItemVersionCountsCount++;
                 }
