@@ -1435,10 +1435,10 @@ namespace IVSSLibrary
         {
             try
             {
-                VSSItem FromItem = VSS_Database.get_VSSItem(ShareTarget, false);
-                VSSItem ToItem = VSS_Database.get_VSSItem(ItemToShare, false);
+                VSSItem TargetItem = VSS_Database.get_VSSItem(ShareTarget, false);
+                VSSItem SharedItem = VSS_Database.get_VSSItem(ItemToShare, false);
                 DatabaseGetItemCount++;
-                FromItem.Share(ToItem, Comment, Flags);
+                TargetItem.Share(SharedItem, Comment, Flags);
                 ShareItemCount++;
             }
             catch (Exception e)
