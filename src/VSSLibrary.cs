@@ -912,9 +912,7 @@ namespace IVSSLibrary
         public string GetUserData(out string[,] UserData)
         {
             int i = 0;
-            int UserCount = 0;
-            
-            UserCount = VSS_Database.Users.Count;
+            int UserCount = VSS_Database.Users.Count;
             DatabaseUsersCount++;
             UserData = new string[UserCount, 2];
              
@@ -1493,11 +1491,10 @@ namespace IVSSLibrary
             try 
             {
                 Item = VSS_Database.get_VSSItem(vssItem, false);
-                retval = (Item == null ? false : true);
+                retval = Item != null;
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string s = e.Message;
                 retval = false;
             }
 
@@ -1516,8 +1513,7 @@ namespace IVSSLibrary
         public static string FileName(string strFullPath)
         {
             string strPath = FilePath(strFullPath);
-            string strFile = strFullPath.Substring(strPath.Length);
-            return strFile;
+            return strFullPath.Substring(strPath.Length);
         }
         //
         // Filling labels
@@ -1547,12 +1543,10 @@ namespace IVSSLibrary
                     
                     strLabel = oM.Groups[1].Value;
                                     
-                    RegexOptions options = RegexOptions.None;
-                                    
                     // The escaped path is matched as a prefix inside square brackets. For
                     // example, "$/A" also matches "[$/AB/x]".
                     string pattern = @"\[("+Regex.Escape(ItemPath)+@".*)\]";
-                    Regex Regexes = new Regex(pattern, options);
+                    Regex Regexes = new Regex(pattern);
                     MatchCollection Matches = Regexes.Matches(strWhole);
                     for (int i = 0; i != Matches.Count ; i++)
                     {
