@@ -355,7 +355,6 @@ namespace IVSSLibrary
         {
             string[] Paths = ProjectPath.Split('/');
             string TestPath = string.Empty;
-            string ProjectName = string.Empty;
 
             if (Paths.Length == 0)
                 return "";
